@@ -6,8 +6,8 @@ namespace ThirdPartySoftwareDetector
     public class LogWritter
     {
         /// <summary>
-        /// Shared by every instance: a second constructor call or Open replaces the writer without
-        /// closing the earlier one, and any instance logs to whichever opened last.
+        /// Shared by every instance: a second constructor call or Open closes the earlier writer and
+        /// replaces it, and any instance logs to whichever opened last.
         /// </summary>
         static StreamWriter logger;
 
@@ -23,6 +23,7 @@ namespace ThirdPartySoftwareDetector
             append = true;
 
             Directory.CreateDirectory( path );
+            if ( logger != null ) logger.Close();
             // Append true keeps earlier sessions; the file is created if missing.
             logger = new StreamWriter( path + "\\ThirdPartySoftwareAuditor.log", append );
             // Each line reaches disk as written, so the log survives a crash.
@@ -63,6 +64,7 @@ namespace ThirdPartySoftwareDetector
             // Uses the Path and Append properties, so changes made after construction take effect
             // only here.
             Directory.CreateDirectory( Path );
+            if ( logger != null ) logger.Close();
             logger = new StreamWriter( Path + "\\ThirdPartySoftwareAuditor.log", Append );
             logger.AutoFlush = true;
             logger.WriteLine( String.Format( "------------------------------ {0} ------------------------------", DateTime.Now.ToString() ) );
