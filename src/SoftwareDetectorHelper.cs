@@ -562,9 +562,9 @@ namespace ThirdPartySoftwareDetector
                         versions.Add("v4 Full");
                         if (GetWindowEdition().ToUpper().Contains("Windows 7".ToUpper()) || GetWindowEdition().ToUpper().Contains("Windows 8".ToUpper()))
                         {
-                            // v4.5 is reported only on Windows 7 or 8, when Full\Version contains
-                            // 4.5.50709. It reads the registry twice.
-                            if (!GetRegistrySubKeyValue(string.Format("{0}\\v4", doNetFrameworkSetupSubKey), "Full", "Version").Equals("4.0.30319") && GetRegistrySubKeyValue(string.Format("{0}\\v4", doNetFrameworkSetupSubKey), "Full", "Version").Contains("4.5.50709"))
+                            // v4.5 is reported only on Windows 7 or 8, when Full\Version is a 4.5
+                            // release or update (4.5.x). It reads the registry twice.
+                            if (!GetRegistrySubKeyValue(string.Format("{0}\\v4", doNetFrameworkSetupSubKey), "Full", "Version").Equals("4.0.30319") && GetRegistrySubKeyValue(string.Format("{0}\\v4", doNetFrameworkSetupSubKey), "Full", "Version").StartsWith("4.5."))
                             {
                                 versions.Add("v4.5");
                             }
@@ -637,11 +637,12 @@ namespace ThirdPartySoftwareDetector
                 }
                 else if (GetWindowEdition().ToUpper().Contains("Windows 7".ToUpper()) || GetWindowEdition().ToUpper().Contains("Windows 8".ToUpper()))
                 {
-                    // Windows 7 and 8 use the Wow6432Node path, whose key is missing on 32-bit
-                    // installs; that throws, gets logged, and yields an empty list.
-                    if (GetRegistryKey("SOFTWARE\\Wow6432Node\\Microsoft").GetSubKeyNames().ToList().Contains("Updates") && GetRegistryKey("SOFTWARE\\Wow6432Node\\Microsoft\\Updates").GetSubKeyNames().ToList().Contains("Microsoft .NET Framework 4 Client Profile"))
+                    // Windows 7 and 8 use the Wow6432Node path; 32-bit installs have no such key,
+                    // so there the native path is read, for the gate and the configured key alike.
+                    string wow6432Node = GetRegistryKey("SOFTWARE\\Wow6432Node") != null ? "Wow6432Node\\" : string.Empty;
+                    if (GetRegistryKey("SOFTWARE\\" + wow6432Node + "Microsoft").GetSubKeyNames().ToList().Contains("Updates") && GetRegistryKey("SOFTWARE\\" + wow6432Node + "Microsoft\\Updates").GetSubKeyNames().ToList().Contains("Microsoft .NET Framework 4 Client Profile"))
                     {
-                        RegistryKey hotFixKey = GetRegistryKey(XmlConfigurationManager.GetXmlInnerText(dotNetFrameworkHotFixXmlNode));
+                        RegistryKey hotFixKey = GetRegistryKey(XmlConfigurationManager.GetXmlInnerText(dotNetFrameworkHotFixXmlNode).Replace("Wow6432Node\\", wow6432Node));
                         if (hotFixKey != null)
                         {
                             hotFixes = hotFixKey.GetSubKeyNames().ToList();

@@ -112,8 +112,10 @@ public class SoftwareDetectorTests
         Assert.True(SoftwareDetectorHelper.ValidateDotNet());
         Assert.Empty(SoftwareDetectorHelper.GetMissingDotNetVersion());
 
-        // v4.5 is reported from Full's version on Windows 7 and 8 only.
+        // v4.5 is reported from Full's version on Windows 7 and 8 only, later 4.5 updates included.
         Machine("Windows 8 Pro", Ndp + @"v4\Full]", Full45);
+        Assert.Equal(new[] { "v4 Full", "v4.5" }, SoftwareDetectorHelper.GetDoNetVersionNumber());
+        Machine("Windows 8.1 Pro", Ndp + @"v4\Full]", "\"Version\"=\"4.5.51641\"");
         Assert.Equal(new[] { "v4 Full", "v4.5" }, SoftwareDetectorHelper.GetDoNetVersionNumber());
         Machine("Windows XP Professional", Ndp + @"v4\Full]", Full45);
         Assert.Equal(new[] { "v4 Full" }, SoftwareDetectorHelper.GetDoNetVersionNumber());
@@ -131,9 +133,11 @@ public class SoftwareDetectorTests
         Assert.False(SoftwareDetectorHelper.ValidateDotNetHotFix());
         Assert.Equal(new[] { "KB2533523" }, SoftwareDetectorHelper.GetMissingHotFixVersion());
 
-        // Windows 7 looks under Wow6432Node, not at the XP key.
-        Machine("Windows 7 Professional", @"[HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Updates\Microsoft .NET Framework 4 Client Profile\KB2468871]");
+        // Windows 7 looks under Wow6432Node, not at the XP key, unless a 32-bit install has no Wow6432Node.
+        Machine("Windows 7 Professional", Wow + "Updates]", @"[HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Updates\Microsoft .NET Framework 4 Client Profile\KB2468871]");
         Assert.Empty(SoftwareDetectorHelper.GetDotNetHotFix());
+        Machine("Windows 7 Professional", @"[HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Updates\Microsoft .NET Framework 4 Client Profile\KB2468871]");
+        Assert.Equal(new[] { "KB2468871" }, SoftwareDetectorHelper.GetDotNetHotFix());
     }
 
     [Fact]
