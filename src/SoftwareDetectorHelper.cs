@@ -44,10 +44,14 @@ namespace ThirdPartySoftwareDetector
             string edition = string.Empty;
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
                 // Takes the Caption of the first Win32_OperatingSystem instance. First throws if
                 // the query yields no rows, which lands in the catch below.
-                edition = searcher.Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).First().ToString();
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection operatingSystems = searcher.Get())
+                using (ManagementObject operatingSystem = operatingSystems.OfType<ManagementObject>().First())
+                {
+                    edition = operatingSystem.GetPropertyValue("Caption").ToString();
+                }
             }
             catch (Exception ex)
             {
@@ -508,12 +512,14 @@ namespace ThirdPartySoftwareDetector
             List<string> subKeyNames = new List<string>();
             try
             {
-                RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(keyName);
-                if (registryKey != null)
+                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(keyName))
                 {
-                    // Only subkey names are returned, not values.
-                    subKeyNames = registryKey.GetSubKeyNames().ToList();
-                    return subKeyNames;
+                    if (registryKey != null)
+                    {
+                        // Only subkey names are returned, not values.
+                        subKeyNames = registryKey.GetSubKeyNames().ToList();
+                        return subKeyNames;
+                    }
                 }
             }
             catch (Exception ex)
@@ -536,7 +542,10 @@ namespace ThirdPartySoftwareDetector
             {
                 // GetRegistryKey returns null for a missing setup key, which throws here and is
                 // caught and logged; versions then stays empty.
-                versions = GetRegistryKey(doNetFrameworkSetupSubKey).GetSubKeyNames().ToList();
+                using (RegistryKey setupKey = GetRegistryKey(doNetFrameworkSetupSubKey))
+                {
+                    versions = setupKey.GetSubKeyNames().ToList();
+                }
                 if (versions.Contains("v3.5"))
                 {
                     // Replaces "v3.5" with text that includes the SP value, for example "v3.5 Sp
@@ -545,7 +554,11 @@ namespace ThirdPartySoftwareDetector
                 }
                 if (versions.Contains("v4"))
                 {
-                    List<string> v4SubKeys = GetRegistryKey(string.Format("{0}\\v4", doNetFrameworkSetupSubKey)).GetSubKeyNames().ToList();
+                    List<string> v4SubKeys;
+                    using (RegistryKey v4Key = GetRegistryKey(string.Format("{0}\\v4", doNetFrameworkSetupSubKey)))
+                    {
+                        v4SubKeys = v4Key.GetSubKeyNames().ToList();
+                    }
                     // "v4.0" is dropped whenever "v4" exists, so only the profile names below are
                     // reported for version 4.
                     versions.Remove("v4.0");
@@ -593,16 +606,20 @@ namespace ThirdPartySoftwareDetector
             // Returns empty for any missing key or subkey. A missing value yields "0" because of
             // the default in GetValue.
             string value = string.Empty;
-            RegistryKey key = GetRegistryKey(registryKey);
-            if (key != null)
+            using (RegistryKey key = GetRegistryKey(registryKey))
             {
-                RegistryKey childKey = key.OpenSubKey(subKey);
-                if (childKey != null)
+                if (key != null)
                 {
-                    object keyValue = childKey.GetValue(name, 0);
-                    if (keyValue != null)
+                    using (RegistryKey childKey = key.OpenSubKey(subKey))
                     {
-                        value = Convert.ToString(keyValue);
+                        if (childKey != null)
+                        {
+                            object keyValue = childKey.GetValue(name, 0);
+                            if (keyValue != null)
+                            {
+                                value = Convert.ToString(keyValue);
+                            }
+                        }
                     }
                 }
             }

@@ -1,13 +1,13 @@
 // Stand-in for WMI (System.Management) where Windows is not the host: Mono's searcher throws
 // NotImplementedException. Only Win32_OperatingSystem is answered, from the stand-in registry: one
 // object whose Caption is the ProductName under SOFTWARE\Microsoft\Windows NT\CurrentVersion, and no
-// object when that value is missing.
+// object when that value is missing. Nothing is held, so Dispose does nothing.
 using System.Collections.Generic;
 using Microsoft.Win32;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         readonly string queryString;
 
@@ -30,13 +30,20 @@ namespace System.Management
                 result.Add(new ManagementObject(new Dictionary<string, object> { { "Caption", productName } }));
             return result;
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : List<ManagementObject>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
     {
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         readonly Dictionary<string, object> properties;
 
@@ -48,6 +55,10 @@ namespace System.Management
         public object GetPropertyValue(string propertyName)
         {
             return properties[propertyName];
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -2,6 +2,7 @@
 // host: Mono's own registry folds key names to lower case. The simulated machine is read from the
 // .reg file (Registry Editor text format) named by the environment variable REGISTRY_FILE, afresh on
 // each LocalMachine access; without it the machine is empty. Lookups ignore case, names keep it.
+// Nothing is held open, so Dispose does nothing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -48,7 +49,7 @@ namespace Microsoft.Win32
         }
     }
 
-    public class RegistryKey
+    public class RegistryKey : IDisposable
     {
         readonly string name;
         readonly List<RegistryKey> subKeys = new List<RegistryKey>();
@@ -80,6 +81,10 @@ namespace Microsoft.Win32
         {
             object value;
             return values.TryGetValue(name, out value) ? value : defaultValue;
+        }
+
+        public void Dispose()
+        {
         }
 
         internal RegistryKey CreateSubKey(string path)
