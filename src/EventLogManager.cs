@@ -84,7 +84,7 @@ namespace ThirdPartySoftwareDetector
             string appName = string.Empty;
             if (!string.IsNullOrEmpty(AppDomain.CurrentDomain.FriendlyName))
             {
-                appName = AppDomain.CurrentDomain.FriendlyName.ToString();
+                appName = AppDomain.CurrentDomain.FriendlyName;
             }
             // The event source is the AppDomain friendly name, usually the executable name. No
             // check is made on the handle, so an unregistered source still reaches ReportEvent.

@@ -62,7 +62,7 @@ namespace ThirdPartySoftwareDetector
 
             // edition is never null here, so "Unknown" is never returned; a failed query yields an
             // empty string.
-            return edition == null ? "Unknown" : edition.ToString();
+            return edition == null ? "Unknown" : edition;
         }
 
         /// <summary>
@@ -72,14 +72,11 @@ namespace ThirdPartySoftwareDetector
         /// <returns></returns>
         public static RegistryKey GetRegistryKey(string subKey)
         {
-            RegistryKey registryKey;
-
             try
             {
                 // Returns null when the key does not exist, and callers that chain GetSubKeyNames
                 // on the result then throw.
-                registryKey = Registry.LocalMachine.OpenSubKey(subKey);
-                return registryKey;
+                return Registry.LocalMachine.OpenSubKey(subKey);
             }
             catch (Exception ex)
             {
@@ -157,7 +154,7 @@ namespace ThirdPartySoftwareDetector
                             distributionRegistryKeyName = XmlConfigurationManager.GetXmlInnerText(redistribution2010Name);
                             // GetValue defaults to 0, so a missing value becomes "0" and fails the
                             // comparison instead of throwing.
-                            distributionValue = Convert.ToString(GetRegistryKey(distributionRegistry).OpenSubKey(XmlConfigurationManager.GetXmlInnerText(menuProcessArchitectureXmlNode)).GetValue(XmlConfigurationManager.GetXmlInnerText(redistribution2010Name), 0));
+                            distributionValue = Convert.ToString(GetRegistryKey(distributionRegistry).OpenSubKey(XmlConfigurationManager.GetXmlInnerText(menuProcessArchitectureXmlNode)).GetValue(distributionRegistryKeyName, 0));
                             if (distributionValue.Equals(XmlConfigurationManager.GetXmlInnerText(redistribution2010Value)))
                             {
                                 result = true;
@@ -471,12 +468,12 @@ namespace ThirdPartySoftwareDetector
                 if (GetWindowEdition().ToUpper().Contains("Windows 7".ToUpper()))
                 {
                     // Compared as text against the SP node, for example "Service Pack 1".
-                    if (Environment.OSVersion.ServicePack.ToString().Equals(XmlConfigurationManager.GetXmlInnerText(SPXmlNode).ToString()))
+                    if (Environment.OSVersion.ServicePack.Equals(XmlConfigurationManager.GetXmlInnerText(SPXmlNode)))
                         return true;
                 }
                 else if (GetWindowEdition().ToUpper().Contains("Windows Xp".ToUpper()))
                 {
-                    if (Environment.OSVersion.ServicePack.ToString().Equals(XmlConfigurationManager.GetXmlInnerText(SPXmlNode).ToString()))
+                    if (Environment.OSVersion.ServicePack.Equals(XmlConfigurationManager.GetXmlInnerText(SPXmlNode)))
                         return true;
                 }
                 else if (GetWindowEdition().ToUpper().Contains("Windows 8".ToUpper()))
@@ -484,7 +481,7 @@ namespace ThirdPartySoftwareDetector
                     // Windows 8 with no service pack passes when the SP node is also empty.
                     if (string.IsNullOrEmpty(Environment.OSVersion.ServicePack) && string.IsNullOrEmpty(XmlConfigurationManager.GetXmlInnerText(SPXmlNode)))
                         return true;
-                    if (Environment.OSVersion.ServicePack.ToString().Equals(XmlConfigurationManager.GetXmlInnerText(SPXmlNode).ToString()))
+                    if (Environment.OSVersion.ServicePack.Equals(XmlConfigurationManager.GetXmlInnerText(SPXmlNode)))
                         return true;
                 }
                 else
@@ -775,7 +772,7 @@ namespace ThirdPartySoftwareDetector
                 summary.Add(string.Format("{0} [PASSED]", GetWindowEdition()));
 
                 if (ValidateWindowsSpVersion())
-                    summary.Add(string.Format("Windows Service Pack Updated {0} [PASSED]", Environment.OSVersion.ServicePack.ToString()));
+                    summary.Add(string.Format("Windows Service Pack Updated {0} [PASSED]", Environment.OSVersion.ServicePack));
                 else
                     summary.Add(string.Format("Windows Service Pack not updated  {0}. [Update Required]", XmlConfigurationManager.GetXmlInnerText(SPXmlNode)));
 
