@@ -36,7 +36,7 @@ namespace ThirdPartySoftwareDetector
         );
 
         /// <summary>
-        /// Function to Log Exception E vent
+        /// Function to Log Exception Event
         /// </summary>
         /// <param name="e"></param>
         public static void LogExceptionEvent(Exception e)

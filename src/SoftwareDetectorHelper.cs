@@ -31,7 +31,7 @@ namespace ThirdPartySoftwareDetector
         private static string dotNetFrameworkHotFixXmlNode = string.Empty;
         private static string hotFixKBXmlNode = string.Empty;
         private static string SPXmlNode = string.Empty;
-        private static string doNetFrameworkSetupSubKey = string.Empty;
+        private static string dotNetFrameworkSetupSubKey = string.Empty;
 
         /// <summary>
         /// Function to get GetWindowEdition
@@ -126,7 +126,7 @@ namespace ThirdPartySoftwareDetector
         }
 
         /// <summary>
-        /// Function to vaidate C++Redistribution 2010
+        /// Function to validate C++Redistribution 2010
         /// </summary>
         /// <returns></returns>
         public static bool ValidateCDistribution2010Version()
@@ -215,22 +215,22 @@ namespace ThirdPartySoftwareDetector
         }
 
         /// <summary>
-        /// Function to Get Missing Do tNet Version
+        /// Function to Get Missing Dot Net Version
         /// </summary>
         /// <returns></returns>
         public static List<string> GetMissingDotNetVersion()
         {
-            List<string> regKeyValues = new List<string>();
+            List<string> missingVersions = new List<string>();
 
             try
             {
-                List<string> lstRegKeyValues = GetDoNetVersionNumber();
+                List<string> regKeyValues = GetDoNetVersionNumber();
 
                 string xmlString = XmlConfigurationManager.GetXmlInnerText(dotNetFrameworkXmlNode);
-                string regString = string.Join(",", lstRegKeyValues.ToArray());
+                string regString = string.Join(",", regKeyValues.ToArray());
                 // Returns the configured versions not found in the installed list, in the order
                 // they appear in the XML.
-                regKeyValues = Compare(xmlString, regString);
+                missingVersions = Compare(xmlString, regString);
             }
             catch (Exception ex)
             {
@@ -239,7 +239,7 @@ namespace ThirdPartySoftwareDetector
                 objLogWritter.LogException(ex);
             }
 
-            return regKeyValues;
+            return missingVersions;
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace ThirdPartySoftwareDetector
             try
             {
                 // Read first because GetDoNetVersionNumber needs it whatever the OS is.
-                doNetFrameworkSetupSubKey = XmlConfigurationManager.GetXmlInnerText("/SoftwareList/DotNetFrameworkSetup");
+                dotNetFrameworkSetupSubKey = XmlConfigurationManager.GetXmlInnerText("/SoftwareList/DotNetFrameworkSetup");
                 // Each branch queries WMI again; order matters because the first substring match
                 // wins.
                 if (GetWindowEdition().ToUpper().Contains("Windows xp".ToUpper()))
@@ -539,7 +539,7 @@ namespace ThirdPartySoftwareDetector
             {
                 // GetRegistryKey returns null for a missing setup key, which throws here and is
                 // caught and logged; versions then stays empty.
-                using (RegistryKey setupKey = GetRegistryKey(doNetFrameworkSetupSubKey))
+                using (RegistryKey setupKey = GetRegistryKey(dotNetFrameworkSetupSubKey))
                 {
                     versions = setupKey.GetSubKeyNames().ToList();
                 }
@@ -547,12 +547,12 @@ namespace ThirdPartySoftwareDetector
                 {
                     // Replaces "v3.5" with text that includes the SP value, for example "v3.5 Sp
                     // 1", so the XML must list that form.
-                    versions = versions.Select(x => x.Replace("v3.5", string.Format("v3.5 Sp {0}", GetRegistrySubKeyValue(doNetFrameworkSetupSubKey, "v3.5", "SP")))).ToList();
+                    versions = versions.Select(x => x.Replace("v3.5", string.Format("v3.5 Sp {0}", GetRegistrySubKeyValue(dotNetFrameworkSetupSubKey, "v3.5", "SP")))).ToList();
                 }
                 if (versions.Contains("v4"))
                 {
                     List<string> v4SubKeys;
-                    using (RegistryKey v4Key = GetRegistryKey(string.Format("{0}\\v4", doNetFrameworkSetupSubKey)))
+                    using (RegistryKey v4Key = GetRegistryKey(string.Format("{0}\\v4", dotNetFrameworkSetupSubKey)))
                     {
                         v4SubKeys = v4Key.GetSubKeyNames().ToList();
                     }
@@ -574,7 +574,7 @@ namespace ThirdPartySoftwareDetector
                         {
                             // v4.5 is reported only on Windows 7 or 8, when Full\Version is a 4.5
                             // release or update (4.5.x). It reads the registry twice.
-                            if (!GetRegistrySubKeyValue(string.Format("{0}\\v4", doNetFrameworkSetupSubKey), "Full", "Version").Equals("4.0.30319") && GetRegistrySubKeyValue(string.Format("{0}\\v4", doNetFrameworkSetupSubKey), "Full", "Version").StartsWith("4.5."))
+                            if (!GetRegistrySubKeyValue(string.Format("{0}\\v4", dotNetFrameworkSetupSubKey), "Full", "Version").Equals("4.0.30319") && GetRegistrySubKeyValue(string.Format("{0}\\v4", dotNetFrameworkSetupSubKey), "Full", "Version").StartsWith("4.5."))
                             {
                                 versions.Add("v4.5");
                             }
